@@ -4,6 +4,7 @@ using System.Linq;
 using CaltaTor.FlashProgrammer.Api;
 using CaltaTor.FlashProgrammer.CommandLine;
 using CaltaTor.FlashProgrammer.DataType;
+using Names = CaltaTor.FlashProgrammer.RFP.CLI.CommandLine.Names;
 
 namespace CaltaTor.FlashProgrammer.RFP.CLI
 {
@@ -491,7 +492,7 @@ namespace CaltaTor.FlashProgrammer.RFP.CLI
 
    Terminal.WriteLine("Write to file: " + project.OutputImageFileName);
    FilePath.CreateFileDirectory(project.OutputImageFileName);
-   writeData.SaveFile(project.OutputImageFileName, FileType.HexImageRfp, SaveFileFlags.Overwrite);
+   writeData.SaveFile(project.OutputImageFileName, FileType.RfpImageFile, SaveFileFlags.Overwrite);
 
    Terminal.WriteLine();
   }
@@ -783,40 +784,40 @@ namespace CaltaTor.FlashProgrammer.RFP.CLI
      Terminal.Write(optionDataType.DisplayName() + ": ");
      switch (optionDataType)
      {
-      case OptionDataType.ReservedArea0:
-      case OptionDataType.ReservedArea1:
+      case OptionDataType.OptionByte:
+      case OptionDataType.OptionByteEx:
        WriteFlashOptionStringUIntArray(writeData, optionDataType);
        break;
-      case OptionDataType.ReservedArea2:
+      case OptionDataType.AccessWindowFlags:
        WriteFlashOptionStringFlag(writeData, optionDataType, Names.AccessWindowFlagParameters);
        break;
-      case OptionDataType.BankDisable:
+      case OptionDataType.Protect:
        WriteFlashOptionStringFlag(writeData, optionDataType, Names.ProtectFlagParameters);
        break;
-      case OptionDataType.ReservedArea6:
-      case OptionDataType.Intg:
-      case OptionDataType.Oniw:
+      case OptionDataType.ID:
+      case OptionDataType.CFPW:
+      case OptionDataType.DFPW:
        WriteFlashOptionStringByteArray(writeData, optionDataType);
        break;
-      case OptionDataType.Romm0F:
-      case OptionDataType.ForbidE0:
-      case OptionDataType.ForbidE6:
-      case OptionDataType.ProtectOptionBytes:
+      case OptionDataType.AccessWindow:
+      case OptionDataType.LockBit:
+      case OptionDataType.OTP:
+      case OptionDataType.ReadProtection:
        WriteFlashOptionStringUIntArray(writeData, optionDataType);
        break;
       case OptionDataType.DlmState:
        WriteFlashOptionStringState(writeData, optionDataType, Names.DlmStateParameters);
        break;
-      case OptionDataType.ProtectOptionFlags:
+      case OptionDataType.BOUNDARY:
        WriteFlashOptionStringIntegerArray(writeData, optionDataType);
        break;
-      case OptionDataType.ReadProtection:
+      case OptionDataType.ReadProtectionFlags:
        WriteFlashOptionStringFlag(writeData, optionDataType, Names.ReadProtectionFlagParameters);
        break;
-      case OptionDataType.CpuSystemControlRegfnlvtor:
+      case OptionDataType.ExtraOption:
        WriteFlashOptionStringByteArray(writeData, optionDataType);
        break;
-      case OptionDataType.ExtraOptions:
+      case OptionDataType.ExtraOptionFlags:
        WriteFlashOptionStringFlag(writeData, optionDataType, Names.ExtraOptionFlagParameters);
        break;
       case OptionDataType.SecDbgScrambleKey:
