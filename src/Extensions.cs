@@ -36,8 +36,6 @@ namespace CaltaTor.FlashProgrammer
         /// </summary>
         public static string ToByteSizeWithUnit(this uint size)
         {
-            if (size != 0 && size % (1024 * 1024) == 0)
-                return $"{size / (1024 * 1024)} MB";
             if (size != 0 && size % 1024 == 0)
                 return $"{size / 1024} KB";
             return $"{size} Bytes";

@@ -564,7 +564,8 @@ namespace CaltaTor.FlashProgrammer.Api
 
         private static void CheckTransition(DlmStateType current, DlmStateType target)
         {
-            if (target != DlmStateType.RMA_REQ && Array.IndexOf(StateOrder, target) < Math.Max(Array.IndexOf(StateOrder, current), 0))
+            var index = Array.IndexOf(StateOrder, current);
+            if (target != DlmStateType.RMA_REQ && (index < 0 || Array.IndexOf(StateOrder, target) < index))
                 throw new RfpException(ApiErrorCode.StateTransition, $"State transition not allowed: {current.DisplayName()} -> {target.DisplayName()}");
         }
 

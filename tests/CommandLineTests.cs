@@ -59,12 +59,6 @@ namespace RfpCli.Tests
         [InlineData("-d RA -s 1.5X", "Invalid value: 1.5X")]
         [InlineData("-d RA -data 0 123", "Invalid value: 123")]
         [InlineData("-d RA -range 2000,1000", "Invalid value: 2000,1000")]
-        public void ParserErrors(string args, string message)
-        {
-            Assert.Contains(message, Fails(args));
-        }
-
-        [Theory]
         [InlineData("-d RA -t e2l -erase-chip -p", "-erase-chip cannot be combined")]
         [InlineData("-d RA -t e2l -dlm ssd -c", "-dlm cannot be combined")]
         [InlineData("-d RA -t e2l -swas-recover -v", "-swas-recover cannot be combined")]
@@ -85,7 +79,7 @@ namespace RfpCli.Tests
         [InlineData("-d RA -key-password 0011", "Invalid data size: key-password")]
         [InlineData("-d RA -key-password 00112233445566778899AABBCCDDEEFF", "Option required: -mac-password")]
         [InlineData("-d RA -mac-password 00112233445566778899AABBCCDDEEFF", "Option required: -key-password")]
-        public void AnalyzeChecks(string args, string message)
+        public void MistakesAreErrors(string args, string message)
         {
             Assert.Contains(message, Fails(args));
         }

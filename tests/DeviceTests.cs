@@ -197,6 +197,7 @@ namespace RfpCli.Tests
             Assert.Contains("Current state: DPL", Ok(RA + "-sig"));
             Ok(RA + "-dlm rma_req");
             Assert.Contains("Current state: RMA_REQ", Ok(RA + "-sig"));
+            Assert.Contains("State transition not allowed: RMA_REQ -> LCK_BOOT", Fails(RA + "-dlm lck_boot"));
         }
 
         [Fact]

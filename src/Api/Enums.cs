@@ -239,8 +239,6 @@ namespace CaltaTor.FlashProgrammer.Api
         Verifying,
         [Description("Reading data from the target device")]
         Reading,
-        [Description("Calculating checksum")]
-        CalculatingChecksum,
         [Description("Transitioning the device state")]
         TransitionState,
         [Description("Recovering the startup area")]

@@ -45,7 +45,7 @@ namespace CaltaTor.FlashProgrammer.CommandLine
             if (value.Length == 0)
                 return 0;
 
-            return decimal.TryParse(value, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var result) && result * scale <= int.MaxValue
+            return decimal.TryParse(value, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var result)
                 ? (int) (result * scale) : throw Invalid(value);
         }
 
