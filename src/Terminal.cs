@@ -72,6 +72,7 @@ namespace CaltaTor.FlashProgrammer.RFP.CLI
 
         public static void Write(string text)
         {
+            ProgressBar.Clear();
             Console.Write(text);
             _log?.Write(text);
         }
@@ -173,6 +174,8 @@ namespace CaltaTor.FlashProgrammer.RFP.CLI
 
             private bool _running;
 
+            private bool _drawn;
+
             public ProgressBarView(bool enabled)
             {
                 _enabled = enabled;
@@ -193,15 +196,27 @@ namespace CaltaTor.FlashProgrammer.RFP.CLI
 
             public void UpdateProgressBar()
             {
-                if (_running)
-                    Console.Write($"\r[{new string('#', _progress * 40 / _max),-40}] {_progress * 100 / _max,3}%");
+                if (!_running)
+                    return;
+
+                Console.Write($"\r[{new string('#', _progress * 40 / _max),-40}] {_progress * 100 / _max,3}%");
+                _drawn = true;
             }
 
             public void Stop()
             {
-                if (_running)
-                    Console.Write("\r" + new string(' ', 48) + "\r");
+                Clear();
                 _running = false;
+            }
+
+            /// <summary>
+            /// Removes the bar from the console line, so that text can be written there.
+            /// </summary>
+            public void Clear()
+            {
+                if (_drawn)
+                    Console.Write("\r" + new string(' ', 48) + "\r");
+                _drawn = false;
             }
         }
     }
