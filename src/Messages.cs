@@ -21,7 +21,7 @@ namespace CaltaTor.FlashProgrammer.RFP.CLI
         /// </summary>
         public static string RangeLogMessage(this Flash flash, AreaType area, AddressRange range)
         {
-            var name = flash.Device.Memory.Areas.FirstOrDefault(s => s.StartAddress <= range.Start && range.Start <= s.EndAddress)?.Name;
+            var name = flash.Device.Memory.FindArea(range.Start)?.Name;
             return $"[{name ?? area.DisplayName()}] {range.Start:X8} - {range.End:X8}";
         }
 

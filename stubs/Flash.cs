@@ -556,7 +556,7 @@ namespace CaltaTor.FlashProgrammer.Api
         /// </summary>
         private IEnumerable<AddressRange> DataIn(HexBuffer data, AddressRange range, FlashFlags flags)
         {
-            var area = Device.Memory.Areas.FirstOrDefault(s => s.StartAddress <= range.Start && range.Start <= s.EndAddress)?.Type;
+            var area = Device.Memory.FindArea(range.Start)?.Type;
             return area == AreaType.Code && flags.HasFlag(FlashFlags.HexFillCF) || area == AreaType.Data && flags.HasFlag(FlashFlags.HexFillDF)
                 ? [range]
                 : data.GetDataRanges().FilterAddress([range]).ToArray();

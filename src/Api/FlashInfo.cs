@@ -72,6 +72,11 @@ namespace CaltaTor.FlashProgrammer.Api
         {
             return Areas.Where(a => ranges.Any(r => r.Start <= a.EndAddress && a.StartAddress <= r.End)).Select(a => a.Type).Distinct();
         }
+
+        /// <summary>
+        /// Gets the area that holds an address, or null.
+        /// </summary>
+        public MemoryAreaInfo? FindArea(uint address) => Areas.FirstOrDefault(s => s.StartAddress <= address && address <= s.EndAddress);
     }
 
     public class MemoryAreaInfo

@@ -120,7 +120,7 @@ namespace CaltaTor.FlashProgrammer.DataType
         {
             return ranges.Select(r =>
             {
-                var area = device.Memory.Areas.FirstOrDefault(a => a.StartAddress <= r.Start && r.Start <= a.EndAddress);
+                var area = device.Memory.FindArea(r.Start);
                 if (area == null || unitOf(area) <= 1)
                     return r;
 
