@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using CaltaTor.FlashProgrammer.RFP.CLI;
 using Xunit;
 
@@ -31,6 +32,9 @@ namespace RfpCli.Tests
             return data;
         }
 
+        /// <summary>
+        /// Runs with the words of args; a word "" is passed as an empty argument.
+        /// </summary>
         protected static (int Code, string Output) Run(string args, string input = "")
         {
             var (stdout, stderr, stdin) = (Console.Out, Console.Error, Console.In);
@@ -40,7 +44,7 @@ namespace RfpCli.Tests
             Console.SetIn(new StringReader(input));
             try
             {
-                return (Program.Main(args.Split(' ', StringSplitOptions.RemoveEmptyEntries)), output.ToString());
+                return (Program.Main(args.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => s == "\"\"" ? "" : s).ToArray()), output.ToString());
             }
             finally
             {

@@ -80,7 +80,7 @@ namespace RfpCli.Tests
         {
             var app = WriteApp();
             Ok(RA + "-p -bin 0 app.bin");
-            Ok(RA + "-v -bin 0 app.bin");
+            Ok(RA + "-v -bin \"\" app.bin");
             Assert.Contains($"Verify error at 00000010: device {app[16]:X2}", Fails(RA + $"-v -bin 0 app.bin -data 10 {app[16] ^ 1:X2}"));
         }
 
@@ -154,6 +154,8 @@ namespace RfpCli.Tests
             Ok("-d RE -t e2l -p -fo ex 00112233445566778899AABBCC -fo ex-flags protect");
             Assert.Contains("Extra Option: 00112233445566778899AABBCC\nExtra Option Flags: protect\n", Ok("-d RE -t e2l -rfo"));
             Assert.Contains("Flash option not supported: ID Code", Fails($"-d RL78 -t e2l -p -fo id {Id}"));
+            Ok("-d RH850 -t e2l -p -fo lb \"\" -fo otp 0,FFF");
+            Assert.Contains("Lock Bits: \nOTP: 00000000,00000FFF\n", Ok("-d RH850 -t e2l -rfo"));
             Assert.Contains("ID code must be 32 bytes", Fails($"-d RH850 -t e2l -p -fo id {Id}"));
         }
 

@@ -62,6 +62,9 @@ namespace CaltaTor.FlashProgrammer.CommandLine
         /// </summary>
         public static uint ToAddress(this string value)
         {
+            if (value.Length == 0)
+                return 0;
+
             return uint.TryParse(TrimHex(value), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out var result) ? result : throw Invalid(value);
         }
 
@@ -80,9 +83,9 @@ namespace CaltaTor.FlashProgrammer.CommandLine
             }
         }
 
-        public static uint[] ToUIntArray(this string value) => value.Split(',').Select(ToAddress).ToArray();
+        public static uint[] ToUIntArray(this string value) => value.Length == 0 ? [] : value.Split(',').Select(ToAddress).ToArray();
 
-        public static int[] ToIntegerArray(this string value) => value.Split(',').Select(ToInteger).ToArray();
+        public static int[] ToIntegerArray(this string value) => value.Length == 0 ? [] : value.Split(',').Select(ToInteger).ToArray();
 
         /// <summary>
         /// Converts "start,end" hex addresses to a range.

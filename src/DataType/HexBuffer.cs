@@ -284,7 +284,7 @@ namespace CaltaTor.FlashProgrammer.DataType
                     if (isImage && line.StartsWith("OPTION "))
                     {
                         var parts = line.Split(' ');
-                        SetOption(Enum.Parse<OptionDataType>(parts[1]), Convert.FromHexString(parts[2]));
+                        SetOption(Enum.Parse<OptionDataType>(parts[1]), Convert.FromHexString(parts.Length > 2 ? parts[2] : ""));
                     }
                     else if (line[0] == ':')
                     {
