@@ -421,7 +421,7 @@ namespace CaltaTor.FlashProgrammer.RFP.CLI
 
   public static bool BlankCheck(Flash flash, ProjectData project)
   {
-   var t = true;
+   var allBlank = true;
    var ranges = GetBlankCheckAddressRanges(flash, project);
    Terminal.WriteLine(EventProcessType.BlankChecking.DisplayName());
    flash.SuppressInformationEvent = true;
@@ -434,7 +434,7 @@ namespace CaltaTor.FlashProgrammer.RFP.CLI
 
      if (!ret)
      {
-      t = false;
+      allBlank = false;
      }
 
      Terminal.WriteLine(ret ? "Blank" : "Not Blank");
@@ -449,7 +449,7 @@ namespace CaltaTor.FlashProgrammer.RFP.CLI
 
      if (!ret)
      {
-      t = false;
+      allBlank = false;
      }
 
 
@@ -461,7 +461,7 @@ namespace CaltaTor.FlashProgrammer.RFP.CLI
 
    flash.SuppressInformationEvent = false;
    Terminal.WriteLine();
-   return t;
+   return allBlank;
   }
 
   public static void Erase(Flash flash, ProjectData project)
@@ -756,9 +756,9 @@ namespace CaltaTor.FlashProgrammer.RFP.CLI
     using var writeData = new HexBuffer();
     var range = read.AddressRange;
     flash.Read(writeData, range);
-    var Buffer = writeData.Read(range.Start, (int) range.Size, GetDataFlags.FillBlank);
+    var buffer = writeData.Read(range.Start, (int) range.Size, GetDataFlags.FillBlank);
     Terminal.WriteLine();
-    Terminal.ViewMemory(range.Start, Buffer, (uint) project.ViewSize, project.Endianness == EndiannessType.Big);
+    Terminal.ViewMemory(range.Start, buffer, (uint) project.ViewSize, project.Endianness == EndiannessType.Big);
     Terminal.WriteLine();
    }
 
