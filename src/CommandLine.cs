@@ -261,7 +261,7 @@ namespace CaltaTor.FlashProgrammer.RFP.CLI
             }
 
             projectData.Device = deviceList.GetDeviceType(deviceName);
-            projectData.SupportedTools = deviceList.GetToolList(deviceName).Select(s => (CommType) s.Key);
+            projectData.SupportedTools = deviceList.GetToolList(deviceName).Select(s => s.Key);
 
             if (parser.SpecifiedOption(Names.ListTools))
             {
@@ -780,8 +780,7 @@ namespace CaltaTor.FlashProgrammer.RFP.CLI
                 case FlashOptionCommandLineType.Cfpw:
                 case FlashOptionCommandLineType.Dfpw:
                 {
-                    var data = parameter.ToBytes();
-                    return data;
+                    return parameter.ToBytes();
                 }
                 case FlashOptionCommandLineType.LockBit:
                 case FlashOptionCommandLineType.Otp:
