@@ -390,13 +390,13 @@ namespace CaltaTor.FlashProgrammer.RFP.CLI
                 projectData.Endianness = parser.ReadSingleOptionParameterOrDefault(Names.Endian, Names.EndianParameters, EndiannessType.Little);
                 if (parser.SpecifiedOption(Names.SvrOverride))
                 {
-                    projectData.SvrOverwrite = true;
+                    projectData.SvrOverride = true;
                     projectData.SvrDisable = false;
                 }
 
                 if (parser.SpecifiedOption(Names.SvrDisable))
                 {
-                    projectData.SvrOverwrite = false;
+                    projectData.SvrOverride = false;
                     projectData.SvrDisable = true;
                 }
             }

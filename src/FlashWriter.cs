@@ -241,9 +241,9 @@ namespace CaltaTor.FlashProgrammer.RFP.CLI
     flags |= ConnectFlags.LittleEndian;
    }
 
-   if (project.SvrOverwrite)
+   if (project.SvrOverride)
    {
-    flags |= ConnectFlags.SvrOverwrite;
+    flags |= ConnectFlags.SvrOverride;
    }
    else if (project.SvrDisable)
    {

@@ -85,7 +85,7 @@ namespace CaltaTor.FlashProgrammer.RFP.CLI
 
         public EndiannessType Endianness { get; set; }
 
-        public bool SvrOverwrite { get; set; }
+        public bool SvrOverride { get; set; }
 
         public bool SvrDisable { get; set; }
 

@@ -201,7 +201,7 @@ namespace CaltaTor.FlashProgrammer.Api
         WideVoltageMode = 0x01,
         BigEndian = 0x02,
         LittleEndian = 0x04,
-        SvrOverwrite = 0x08,
+        SvrOverride = 0x08,
         SvrDisable = 0x10,
         UseSetClockCommand = 0x20,
     }
