@@ -1,7 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
-
-using CaltaTor.FlashProgrammer.CommandLine;
 
 namespace CaltaTor.FlashProgrammer.RFP.CLI
 {
